@@ -1,0 +1,16 @@
+/*
+ * Cell, tile and game states; Drawn's value equals White | Black.
+ */
+using System;
+
+namespace SytaNor
+{
+    [Flags]
+    public enum GameState
+    {
+        None,
+        White,
+        Black,
+        Drawn
+    }
+}
