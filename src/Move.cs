@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using UnityEngine.Profiling;
 using Object = UnityEngine.Object;
 
 public class MoveNode

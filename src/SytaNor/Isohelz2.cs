@@ -248,6 +248,7 @@ namespace SytaNor
         public override string PrintDebugInformation()
         {
             string debugString = "";
+            search.debug.time = debug.time;
             debug = search.debug;
 
             if (debugLog)

@@ -27,6 +27,7 @@ namespace SytaNor
             string path = Application.persistentDataPath + "/Zobrist/" + "Isohelz2" + ".txt";
 
             prng = new System.Random(seed);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
 
             string numbers = "";
             int total = 200;
