@@ -70,11 +70,7 @@ namespace SytaNor
                     if (j == 2 && line[j] == line[0])
                     {
                         wonTile[tile] = line[0];
-                        for (int index = 0; index < 9; index++)
-                        {
-                            if (pieces[tile, index] != GameState.None)
-                                zobristKey ^= ZobristHashing.pieceArray[(int)pieces[tile, index] - 1, tile * 9 + index];
-                        }
+                        HashPieces(tile);
                         // Row 1 is used for White and row 2 for Black, the same rows that value %
                         // 3 gives elsewhere.
                         zobristKey ^= ZobristHashing.tileArray[(int)wonTile[tile], tile];
@@ -83,6 +79,18 @@ namespace SytaNor
                 }
             }
             return GameState.None;
+        }
+
+        /// <summary>
+        /// XORs each piece of the tile into the key, or out of it again.
+        /// </summary>
+        private void HashPieces(int tile)
+        {
+            for (int index = 0; index < 9; index++)
+            {
+                if (pieces[tile, index] != GameState.None)
+                    zobristKey ^= ZobristHashing.pieceArray[(int)pieces[tile, index] - 1, tile * 9 + index];
+            }
         }
 
         /// <summary>
@@ -99,6 +107,7 @@ namespace SytaNor
                         return false;
                 }
                 wonTile[tile] = GameState.Drawn;
+                HashPieces(tile);
                 zobristKey ^= ZobristHashing.tileArray[0, tile];
             }
             return true;
@@ -137,6 +146,7 @@ namespace SytaNor
         public void MakeMove(Move move)
         {
             pieces[move.GetTile(), move.GetCell()] = isPlayerWhite ? GameState.White : GameState.Black;
+            zobristKey ^= ZobristHashing.pieceArray[isPlayerWhite ? 0 : 1, move.GetTile() * 9 + move.GetCell()];
             zobristKey ^= ZobristHashing.whiteToMove;
             zobristKey ^= ZobristHashing.currentTile[currentTile];
 
@@ -157,7 +167,6 @@ namespace SytaNor
 
         public void UnmakeMove(Move move)
         {
-            pieces[move.GetTile(), move.GetCell()] = GameState.None;
             zobristKey ^= ZobristHashing.whiteToMove;
             zobristKey ^= ZobristHashing.currentTile[currentTile];
 
@@ -166,7 +175,11 @@ namespace SytaNor
                 // % 3 maps Drawn (3) to row 0 and leaves White at 1 and Black at 2.
                 zobristKey ^= ZobristHashing.tileArray[(int)wonTile[move.GetTile()] % 3, move.GetTile()];
                 wonTile[move.GetTile()] = GameState.None;
+                HashPieces(move.GetTile());
             }
+
+            zobristKey ^= ZobristHashing.pieceArray[(int)pieces[move.GetTile(), move.GetCell()] - 1, move.GetTile() * 9 + move.GetCell()];
+            pieces[move.GetTile(), move.GetCell()] = GameState.None;
 
             // No moves are generated once the game is decided, so no game result existed before
             // this move.

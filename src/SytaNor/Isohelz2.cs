@@ -61,9 +61,9 @@ namespace SytaNor
                 {
                     if (tileMated[tile]) continue;
 
-                    // A two-piece line adds to w2 or b2 only if the last flagged cell of the line,
-                    // if any, lacks that colour's flag; a single-piece line adds only if no cell
-                    // of the line is flagged.
+                    // A two-piece line flags its open cell with its colour, and adds to w2 or b2
+                    // only if the last flagged cell of the line, if any, lacks that colour's flag;
+                    // a single-piece line adds only if no cell of the line is flagged.
                     GameState[] claims = new GameState[9];
                     // nonBlocked counts empty lines. w2 or b2 gain 100 per two-in-a-row, or 75
                     // when its open cell sends play to a decided tile or back to this one; w1 or
@@ -114,7 +114,7 @@ namespace SytaNor
                                 {
                                     if (tileMated[blank] || tile == blank) w2 += 75;
                                     else w2 += 100;
-                                    claims[tile] |= GameState.White;
+                                    claims[blank] |= GameState.White;
                                 }
                             }
                             else if (countBlack == 1)
@@ -125,7 +125,7 @@ namespace SytaNor
                                 {
                                     if (tileMated[blank] || tile == blank) b2 += 75;
                                     else b2 += 100;
-                                    claims[tile] |= GameState.Black;
+                                    claims[blank] |= GameState.Black;
                                 }
                             }
                         }
@@ -182,8 +182,7 @@ namespace SytaNor
             }
 
             // Adds a third of each big-board line's tile sum. A Drawn tile makes its line worth 0.
-            // A line holding both a tile at 600 or more and a tile at -600 or less ends this loop,
-            // so neither it nor any later line adds anything.
+            // A line holding both a tile at 600 or more and a tile at -600 or less adds nothing.
             for (int i = 0; i < 8; i++)
             {
                 int eval = 0;
@@ -205,7 +204,7 @@ namespace SytaNor
                 }
 
                 if (hasWhiteWon && hasBlackWon)
-                    break;
+                    continue;
 
                 eval /= 3;
 

@@ -275,7 +275,7 @@ namespace SytaNor
             if (depth == 0)
             {
                 if (plyFromRoot > maxPly) maxPly = plyFromRoot;
-                return Isohelz2.Evaluate(board);
+                return Isohelz2.Evaluate(board) * (board.isPlayerWhite ? 1 : -1);
             }
 
             List<Move> moves = GenerateMoves();
@@ -330,7 +330,7 @@ namespace SytaNor
                         bestMoveThisIteration = move;
                         bestEvalThisIteration = eval;
 
-                        Engine.onEvaluationChanged?.Invoke(bestEval * (board.isPlayerWhite ? 1 : -1));
+                        Engine.onEvaluationChanged?.Invoke(eval * (board.isPlayerWhite ? 1 : -1));
                         Engine.onBestMoveChanged?.Invoke(new Engine.Move(move.GetTile(), move.GetCell()));
                         Engine.onEngineLinesChanged?.Invoke(engineLine);
                     }
