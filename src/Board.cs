@@ -124,6 +124,11 @@ public class Board {
     /// <param name="tile"></param>
     /// <param name="cell"></param>
     public void SetPiece(int tile, int cell) {
+        // Clears the tile's and the game's wins, which are worked out again after the edit
+        board[tile] -= (int)GetBit(tile, 9) * (int)POS[9];
+        board[9] -= (int)GetBit(9, tile) * (int)POS[tile];
+        board[9] -= (int)GetBit(9, 9) * (int)POS[9];
+
         switch(editValue) {
             case BoardEdit.DELETE:
                 // Delete board if shift key is held
@@ -132,9 +137,6 @@ public class Board {
                     // Delete tile
                 } else {
                     board[tile] -= (int)GetBit(tile, cell) * (int)POS[cell];
-                    board[tile] -= (int)GetBit(tile, 9) * (int)POS[9];
-                    board[9] -= (int)GetBit(9, tile) * (int)POS[tile];
-                    board[9] -= (int)GetBit(9, 9) * (int)POS[9];
                 }
                 break;
             case BoardEdit.WHITE:
@@ -153,6 +155,7 @@ public class Board {
         }
 
         WhoWonTile(tile);
+        WhoWonTile(9);
     }
 
     public int WhoWonTile(int tile) {

@@ -112,7 +112,7 @@ public class MoveNode
     {
         for (int i = 0; i < nextMoves.Count; i++)
         {
-            if (nextMoves[i].cell == cell && nextMoves[i].tile == tile && nextMoves[i].board == board)
+            if (nextMoves[i].cell == cell && nextMoves[i].tile == tile && nextMoves[i].board.Equals(board))
                 return nextMoves[i];
         }
 
@@ -145,7 +145,7 @@ public class MoveNode
             }
         }
 
-        MoveNode nextMove = new MoveNode() { tile = tile, cell = cell, board = board, properties = properties, previousMove = this };
+        MoveNode nextMove = new MoveNode() { tile = tile, cell = cell, board = board, properties = properties, previousMove = move };
 
         if (position.Count > 0)
         {
