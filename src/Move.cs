@@ -351,7 +351,7 @@ public class MoveNode
             
         }
 
-        string[] moveArray = pgn.Split(' ');
+        string[] moveArray = pgn.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 
         MoveNode initialMove = new MoveNode() { tile = -1, cell = -1, board = new Board() , previousMove = null};
 

@@ -91,6 +91,7 @@ public class MoveTreeTests {
     [Theory]
     [InlineData(Relative)]
     [InlineData(Cardinal)]
+    [InlineData(Relative + " ")]
     public void PrintedMovesReadBackWithTheMainLineFirst(string text) {
         using(new Scene()) {
             Host.Frame(0);

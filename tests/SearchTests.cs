@@ -47,18 +47,13 @@ namespace SytaNor {
             }
         }
 
-        private static Board EmptyBoard() {
-            Board board = new Board { pieces = new GameState[9, 9], wonTile = new GameState[9], currentTile = 9, isPlayerWhite = true };
-            board.zobristKey = ZobristHashing.CalculateZobristKey(board);
-            return board;
-        }
-
         [Fact]
         public void TheKeyFollowsEveryMoveAndMovesToSymmetricPositionsAreSearchedOnce() {
             using(new Scene()) {
                 Host.Frame(0);
                 new Isohelz2();
-                Board board = EmptyBoard();
+                Board board = new Board().ResetBoard();
+                Assert.Equal(ZobristHashing.CalculateZobristKey(board), board.zobristKey);
                 Assert.Equal(15, new Search(board).GenerateMoves().Count);
 
                 ulong start = board.zobristKey;
@@ -73,7 +68,7 @@ namespace SytaNor {
                 Assert.Equal(start, board.zobristKey);
 
                 // Tile 6 filled without a line
-                board = EmptyBoard();
+                board = new Board().ResetBoard();
                 GameState[] drawn = { GameState.White, GameState.Black, GameState.White, GameState.White, GameState.Black, GameState.Black, GameState.Black, GameState.White };
                 for(int cell = 0; cell < drawn.Length; cell++) { board.pieces[6, cell] = drawn[cell]; }
                 board.zobristKey = start = ZobristHashing.CalculateZobristKey(board);
@@ -82,6 +77,16 @@ namespace SytaNor {
                 Assert.Equal(ZobristHashing.CalculateZobristKey(board), board.zobristKey);
                 board.UnmakeMove(new Move(6, 8, true));
                 Assert.Equal(start, board.zobristKey);
+
+                // Tiles 6, 7 and 8 drawn in a line leave the game open
+                for(int tile = 6; tile < 9; tile++) {
+                    for(int cell = 0; cell < 9; cell++) { board.pieces[tile, cell] = cell < 8 ? drawn[cell] : GameState.White; }
+                    board.IsTileFull(tile);
+                }
+                Assert.Equal(GameState.None, board.UpdateWonGame());
+                Search search = new Search(board);
+                Assert.NotEmpty(search.GenerateMoves());
+                Assert.False(Search.IsMateScore(search.StartSearch(1)));
             }
         }
 

@@ -47,8 +47,9 @@ namespace SytaNor
                 pieces = new GameState[9, 9],
                 wonTile = new GameState[9],
                 wonGame = GameState.None,
+                currentTile = 9,
                 isPlayerWhite = true,
-                zobristKey = ZobristHashing.whiteToMove,
+                zobristKey = ZobristHashing.whiteToMove ^ ZobristHashing.currentTile[9],
             };
         }
 
@@ -114,7 +115,8 @@ namespace SytaNor
         }
 
         /// <summary>
-        /// A result that is already set is returned unchanged; wonGame is not part of the key.
+        /// A result that is already set is returned unchanged; wonGame is not part of the key. Drawn
+        /// tiles win no line for either side.
         /// </summary>
         public GameState UpdateWonGame()
         {
@@ -127,7 +129,7 @@ namespace SytaNor
                 for (int j = 0; j < WinningConfigurations.GetLength(1); j++)
                 {
                     line[j] = wonTile[WinningConfigurations[i, j]];
-                    if (line[j] == GameState.None || (j > 0 && line[j] != line[j - 1]))
+                    if (line[j] == GameState.None || line[j] == GameState.Drawn || (j > 0 && line[j] != line[j - 1]))
                         break;
                     if (j == 2 && line[j] == line[0])
                     {
