@@ -87,6 +87,10 @@ namespace SytaNor {
                 Search search = new Search(board);
                 Assert.NotEmpty(search.GenerateMoves());
                 Assert.False(Search.IsMateScore(search.StartSearch(1)));
+                // and a game that ends with them and no line is a draw
+                board.wonTile = new[] { GameState.White, GameState.Black, GameState.White, GameState.Black, GameState.White, GameState.Black, GameState.Drawn, GameState.Drawn, GameState.Drawn };
+                board.UpdateWonGame();
+                Assert.Equal(0, new Search(board).StartSearch(1));
             }
         }
 

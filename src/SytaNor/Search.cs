@@ -287,7 +287,7 @@ namespace SytaNor
             if (moves.Count == 0)
             {
                 if (plyFromRoot > maxPly) maxPly = plyFromRoot;
-                if (board.wonGame == GameState.None || board.wonGame == GameState.Drawn)
+                if (board.wonGame == GameState.None)
                     return 0; // Stalemate Draw
                 return -mateScore + plyFromRoot; // Check Mate
             }
