@@ -292,9 +292,9 @@ namespace SytaNor
                 return -mateScore + plyFromRoot; // Check Mate
             }
 
-            // Stored with the result: 2 while no move raises alpha, 0 once one does, and 1
-            // together with beta on a cut-off.
-            int evalType = 2;
+            // Stored with the result: UpperBound while no move raises alpha, Exact once one does,
+            // and LowerBound together with beta on a cut-off.
+            int evalType = TranspositionTable.UpperBound;
             Move bestMoveInPosition = moves[0];
 
             foreach (Move move in moves)
@@ -307,7 +307,7 @@ namespace SytaNor
 
                 if (eval >= beta)
                 {
-                    tt.StoreEvaluation(board.zobristKey, depth, plyFromRoot, beta, 1, move);
+                    tt.StoreEvaluation(board.zobristKey, depth, plyFromRoot, beta, TranspositionTable.LowerBound, move);
                     debug.cutOffs++;
 
                     return beta;
@@ -315,7 +315,7 @@ namespace SytaNor
             
                 if (eval > alpha)
                 {
-                    evalType = 0;
+                    evalType = TranspositionTable.Exact;
                     bestMoveInPosition = move;
 
                     // Records the move for this ply. plyFromRoot is below the root depth here
