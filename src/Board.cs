@@ -80,7 +80,7 @@ public class Board {
         }
 
         // If piece is not empty, return false
-        if (GetBit(tile, cell) != 0) {
+        if (GetBit(tile, cell) != Player.NONE) {
             return false;
         }
 
@@ -90,7 +90,7 @@ public class Board {
         }
 
         // If game over, return false
-        if (GetBit(9, 9) != 0) {
+        if (GetBit(9, 9) != Player.NONE) {
             return false;
         }
 
@@ -197,7 +197,7 @@ public class Board {
     public bool IsTileFull(int tile) {
         if(WhoWonTile(tile) == 0) {
             for(int i = 0; i < POS.Length - 1; i++) {
-                if(GetBit(tile, i) == 0) { return false; }
+                if(GetBit(tile, i) == Player.NONE) { return false; }
             }
         }
         return true;

@@ -157,7 +157,7 @@ namespace SytaNor
 
             // Any result above None frees the opponent: playing cell 3 when tile 3 is Drawn sets
             // currentTile to 9.
-            if (wonTile[move.GetCell()] > 0)
+            if (wonTile[move.GetCell()] > GameState.None)
                 currentTile = 9;
             else
                 currentTile = move.GetCell();

@@ -82,7 +82,7 @@ namespace SytaNor
 
                         for (int j = 0; j < Board.WinningConfigurations.GetLength(1); j++)
                         {
-                            if (claims[Board.WinningConfigurations[i, j]] > 0)
+                            if (claims[Board.WinningConfigurations[i, j]] > GameState.None)
                                 localEval = claims[Board.WinningConfigurations[i, j]];
 
                             switch (board.pieces[tile, Board.WinningConfigurations[i, j]])
@@ -138,7 +138,7 @@ namespace SytaNor
 
                         for (int j = 0; j < 3; j++)
                         {
-                            if (claims[oneInRow[i][j]] > 0)
+                            if (claims[oneInRow[i][j]] > GameState.None)
                             {
                                 localEval = claims[oneInRow[i][j]];
                                 break;

@@ -44,7 +44,7 @@ namespace SytaNor
         {
             List<Move> moves = new List<Move>();
 			
-			if (board.wonGame > 0)
+			if (board.wonGame > GameState.None)
 				return moves;
 			
             // For a forced tile, every empty cell is a candidate, minus those whose resulting
@@ -77,7 +77,7 @@ namespace SytaNor
                 for (int tile = 0; tile < 9; tile++)
                 {
                     // Only open tiles are used, whose results are None.
-                    if (board.wonTile[tile] <= 0)
+                    if (board.wonTile[tile] <= GameState.None)
                     {
                         for (int cell = 0; cell < 9; cell++)
                         {
@@ -173,7 +173,7 @@ namespace SytaNor
                     }
                 }
 
-                if (board.wonTile[moves[i].GetCell()] > 0)
+                if (board.wonTile[moves[i].GetCell()] > GameState.None)
                     moveVal -= 5;
 
                 int k = 0;

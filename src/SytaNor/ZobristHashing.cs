@@ -108,7 +108,7 @@ namespace SytaNor
 
             for (int i = 0; i < 9; i++)
             {
-                if (board.wonTile[i] != 0)
+                if (board.wonTile[i] != GameState.None)
                 {
                     int wonIndex = (int)board.wonTile[i] % 3;
                     key ^= tileArray[wonIndex, i];
@@ -117,7 +117,7 @@ namespace SytaNor
 
                 for (int j = 0; j < 9; j++)
                 {
-                    if (board.pieces[i, j] != 0)
+                    if (board.pieces[i, j] != GameState.None)
                     {
                         int pieceIndex = (int)board.pieces[i, j];
                         key ^= pieceArray[pieceIndex - 1, i * 9 + j];
