@@ -199,8 +199,7 @@ namespace SytaNor
                         hasWhiteWon = true;
                     else if (tileEval[Board.WinningConfigurations[i, j]] <= -600)
                         hasBlackWon = true;
-                    int tileEvaluation = tileEval[Board.WinningConfigurations[i, j]];
-                    eval += tileEvaluation;
+                    eval += tileEval[Board.WinningConfigurations[i, j]];
                 }
 
                 if (hasWhiteWon && hasBlackWon)

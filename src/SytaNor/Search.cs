@@ -129,9 +129,7 @@ namespace SytaNor
                     }
                 }
             }
-            moves = SortMoves(moves);
-
-            return moves;
+            return SortMoves(moves);
         }
         /// <summary>
         /// Scores each move by playing it. Winning a tile adds 20 for a corner, 15 for an edge and

@@ -61,8 +61,7 @@ namespace SytaNor
 
             foreach (string numberText in input.Split(','))
             {
-                ulong number = ulong.Parse(numberText);
-                numbers.Enqueue(number);
+                numbers.Enqueue(ulong.Parse(numberText));
             }
 
             return numbers;
