@@ -366,22 +366,22 @@ namespace SytaNor
         {
             if (AppManager.instance.engineSettings.debug.isDebug)
             {
-                bool isCollison = zobristKey == board.zobristKey;
+                bool isCollision = zobristKey == board.zobristKey;
                 if (isPlayerWhite != board.isPlayerWhite)
                 {
-                    if (isCollison) UnityEngine.Debug.Log("collision");
+                    if (isCollision) UnityEngine.Debug.Log("collision");
                     return false;
                 }
 
                 if (wonGame != board.wonGame)
                 {
-                    if (isCollison) UnityEngine.Debug.Log("collision");
+                    if (isCollision) UnityEngine.Debug.Log("collision");
                     return false;
                 }
 
                 if (currentTile != board.currentTile)
                 {
-                    if (isCollison) UnityEngine.Debug.Log("collision");
+                    if (isCollision) UnityEngine.Debug.Log("collision");
                     return false;
                 }
 
@@ -389,7 +389,7 @@ namespace SytaNor
                 {
                     if (wonTile[i] != board.wonTile[i])
                     {
-                        if (isCollison) UnityEngine.Debug.Log("collision");
+                        if (isCollision) UnityEngine.Debug.Log("collision");
                         return false;
                     }
                 }
@@ -400,7 +400,7 @@ namespace SytaNor
                     {
                         if (pieces[i, j] != board.pieces[i, j])
                         {
-                            if (isCollison) UnityEngine.Debug.Log("collision");
+                            if (isCollision) UnityEngine.Debug.Log("collision");
                             return false;
                         }
                     }
